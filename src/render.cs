@@ -118,7 +118,8 @@ namespace HeaderRender {
 			return source.ToString();
 		}
 
-		public static void _Main(string[] args) {
+		[STAThread]
+		public static void Main(string[] args) {
 			var image = new OpenFileDialog(){DefaultExt = "*.png", Title = "Select font image", Filter = "Portable Network Graphics|*.png|Joint Photography Expert Group|*.jpg"};
 			var mapping = new OpenFileDialog(){DefaultExt = "*.txt", Title = "Select mapping text file", Filter = "Text file with mapping description|*.txt"};
 			var bitmap = image.ShowDialog() != DialogResult.OK ? null : new Bitmap(Image.FromFile(image.FileName));
