@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Linq;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace HeaderRender {
@@ -56,7 +57,7 @@ namespace HeaderRender {
 
 		/// <summary>
 		/// Writes three arrays of 256 floats, 16 per row, indexed by character code c*16+d. Each
-		/// value is a pixel count divided by 256, so X = 64 becomes 0.25f.
+		/// value is a pixel count divided by 256, so X = 64 becomes 0.250f.
 		/// </summary>
 		public static string RenderToArrays(Mapping mapping) {
 			var source = new StringBuilder();
@@ -65,9 +66,7 @@ namespace HeaderRender {
 				source.Append("    ");
 				for (char d = (char)0x00; d <= 15; d++) {
 					var ch = mapping[(char)(c * 16 + d)];
-					// The double is formatted with the current culture, so under a comma decimal
-					// separator the float text no longer parses as C.
-					source.Append((ch == null ? "0.000f" : (((double)ch.Value.PositionX) / 256).ToString() + "f") + ", ");
+					source.Append((ch == null ? "0.000f" : (((double)ch.Value.PositionX) / 256).ToString("0.000#####", CultureInfo.InvariantCulture) + "f") + ", ");
 				}
 				source.AppendLine();
 			}
@@ -77,7 +76,7 @@ namespace HeaderRender {
 				source.Append("    ");
 				for (char d = (char)0x00; d <= 15; d++) {
 					var ch = mapping[(char)(c * 16 + d)];
-					source.Append((ch == null ? "0.000f" : (((double)ch.Value.PositionY) / 256).ToString() + "f") + ", ");
+					source.Append((ch == null ? "0.000f" : (((double)ch.Value.PositionY) / 256).ToString("0.000#####", CultureInfo.InvariantCulture) + "f") + ", ");
 				}
 				source.AppendLine();
 			}
@@ -87,7 +86,7 @@ namespace HeaderRender {
 				source.Append("    ");
 				for (char d = (char)0x00; d <= 15; d++) {
 					var ch = mapping[(char)(c * 16 + d)];
-					source.Append((ch == null ? "0.000f" : (((double)ch.Value.Width) / 256).ToString() + "f") + ", ");
+					source.Append((ch == null ? "0.000f" : (((double)ch.Value.Width) / 256).ToString("0.000#####", CultureInfo.InvariantCulture) + "f") + ", ");
 				}
 				source.AppendLine();
 			}
@@ -96,8 +95,8 @@ namespace HeaderRender {
 		}
 
 		/// <summary>
-		/// Each line holds one image column (x = i), and every alpha value is divided by 3, so 255
-		/// becomes 85.
+		/// Each line holds one image row (y = i), and every value is the average of the three
+		/// colour channels, so white becomes 255.
 		/// </summary>
 		public static string RenderToArrays(Bitmap map) {
 			if (map.Width != 256 || map.Height != 256) {
@@ -108,8 +107,8 @@ namespace HeaderRender {
 			for (int i = 0; i < map.Width; i++) {
 				source.Append("    ");
 				for (int j = 0; j < map.Height; j++) {
-					var c = map.GetPixel(i, j);
-					var pixel = c.A;
+					var c = map.GetPixel(j, i);
+					var pixel = c.R + c.G + c.B;
 					source.Append(((int)(pixel / 3)).ToString() + ", ");
 				}
 				source.AppendLine();

@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 
 namespace HeaderRender {
@@ -65,7 +66,7 @@ namespace HeaderRender {
 			var l = new List<string>(values.Split("\r\n, ".ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
 			// Maps a 0..1 texture coordinate back to a byte: 0.5f gives 128, and 1.0f wraps to 0
 			// through the modulo.
-			return l.ConvertAll<byte>(x => (byte)((256f * float.Parse(x.TrimEnd(new []{'f'}))) % 256));
+			return l.ConvertAll<byte>(x => (byte)((256f * float.Parse(x.TrimEnd(new []{'f'}), CultureInfo.InvariantCulture)) % 256));
 		}
 
 		[STAThread]
