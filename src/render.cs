@@ -132,9 +132,10 @@ namespace HeaderRender {
 			reader.Close();
 			// The output always goes to test.h in the current working directory, and the
 			// coordinate arrays come before the pixel array.
+			var pixels = RenderToArrays(bitmap);
 			var writer = new StreamWriter("test.h");
 			writer.Write(RenderToArrays(chart));
-			writer.Write(RenderToArrays(bitmap));
+			writer.Write(pixels);
 			writer.Close();
 		}
 	}

@@ -38,9 +38,8 @@ namespace HeaderRender {
 			// contain no brace of its own.
 			pixels = pixels.Substring(0, pixels.IndexOf("}"));
 			var rows = new List<string>(pixels.Split("\n\r".ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
-			// Drops the first row, which is the declaration line, and the last one before the
-			// brace; a block with fewer than two lines makes GetRange throw.
-			rows = rows.GetRange(1, rows.Count - 2);
+			// Drops the first row, which is the declaration line.
+			rows = rows.GetRange(1, rows.Count - 1);
 			points = new List<List<byte>>();
 			rows.ForEach(x => points.Add(new List<string>(x.Split(" ,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)).ConvertAll<byte>(T => byte.Parse(T))));
 			Characters = new Dictionary<char, Pixel>();

@@ -63,7 +63,7 @@ namespace HeaderRender {
 		public void ViewerReadsGeneratedHeaderBack() {
 			InCulture("de-DE", () => {
 				var map = new RenderH(Reader(Header()));
-				Assert.Equal(255, map.points.Count);
+				Assert.Equal(256, map.points.Count);
 				Assert.Equal(256, map.points[0].Count);
 				Assert.Equal(255, map.points[1][3]);
 				Assert.Equal(0, map.points[3][1]);
