@@ -104,12 +104,12 @@ namespace HeaderRender {
 			}
 			var source = new StringBuilder();
 			source.AppendLine("const unsigned char PVRTPrint3DABC_Pixels[] = {");
-			for (int i = 0; i < map.Width; i++) {
+			for (int i = 0; i < map.Height; i++) {
 				source.Append("    ");
-				for (int j = 0; j < map.Height; j++) {
+				for (int j = 0; j < map.Width; j++) {
 					var c = map.GetPixel(j, i);
 					var pixel = c.R + c.G + c.B;
-					source.Append(((int)(pixel / 3)).ToString() + ", ");
+					source.Append((pixel / 3).ToString() + ", ");
 				}
 				source.AppendLine();
 			}
