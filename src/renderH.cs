@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
@@ -16,8 +15,8 @@ namespace HeaderRender {
 		public struct Pixel {
 			public byte TextureX { get; set;}
 			public byte TextureY { get; set; }
-			public byte USize { get; set; }
-			public byte VSize { get; set; }
+			public byte Height { get; set; }
+			public byte Width { get; set; }
 		}
 
 		public List<List<byte>> points { get; set; }
@@ -41,7 +40,7 @@ namespace HeaderRender {
 			// Drops the first row, which is the declaration line.
 			rows = rows.GetRange(1, rows.Count - 1);
 			points = new List<List<byte>>();
-			rows.ForEach(x => points.Add(new List<string>(x.Split(" ,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)).ConvertAll<byte>(T => byte.Parse(T))));
+			rows.ForEach(x => points.Add(new List<string>(x.Split(" ,".ToCharArray(), StringSplitOptions.RemoveEmptyEntries)).ConvertAll<byte>(value => byte.Parse(value))));
 			Characters = new Dictionary<char, Pixel>();
 			var U = parseDeclaration(source, "const float PVRTPrint3DU_Bold[] = {");
 			var V = parseDeclaration(source, "const float PVRTPrint3DV_Bold[] = {");
@@ -49,8 +48,8 @@ namespace HeaderRender {
 			// Only codes 0 to 254 are filled, so each array must hold at least 255 values or
 			// indexing throws.
 			for (byte i = 0; i < 255; i++) {
-				// USize is fixed at 30 instead of being read from the header.
-				Characters[(char)i] = new Pixel(){TextureX = U[i], TextureY = V[i], USize = 30, VSize = W[i]};
+				// Height is fixed at 30 instead of being read from the header.
+				Characters[(char)i] = new Pixel(){TextureX = U[i], TextureY = V[i], Height = 30, Width = W[i]};
 			}
 		}
 
@@ -101,7 +100,7 @@ namespace HeaderRender {
 				foreach (var data in map.Characters) {
 					// Taking the modulo of 768 wraps a V of 0 back to the top edge instead of
 					// drawing it at 768.
-					e.Graphics.DrawRectangle(pen, 3 * data.Value.TextureX, (3 * (256 - data.Value.TextureY))%768, 3 * data.Value.VSize + 6, 3 * data.Value.USize);
+					e.Graphics.DrawRectangle(pen, 3 * data.Value.TextureX, (3 * (256 - data.Value.TextureY))%768, 3 * data.Value.Width + 6, 3 * data.Value.Height);
 				}
 			};
 			form.Resize += (sender, args2) => form.Invalidate();

@@ -70,7 +70,7 @@ namespace HeaderRender {
 				// The boxes the form draws: (U, V) and the size as bytes.
 				var characters = (Dictionary<char, RenderH.Pixel>)typeof(RenderH).GetProperty("Characters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(map);
 				var glyph = characters['a'];
-				Assert.Equal(new byte[] {64, 128, 20}, new[] {glyph.TextureX, glyph.TextureY, glyph.VSize});
+				Assert.Equal(new byte[] {64, 128, 20}, new[] {glyph.TextureX, glyph.TextureY, glyph.Width});
 				Assert.Equal(16, characters['B'].TextureX);
 			});
 		}
